@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using DigitalRuby.Tween;
 using Thinksquirrel.Utilities;
 using UnityEngine;
 

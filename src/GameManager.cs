@@ -7,8 +7,6 @@ using MeldeRio;
 using SIS;
 using UnityEngine;
 using UnitySocial;
-using DarkArtsStudios.ScreenshotCreator;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
  
 public class GameManager : MonoBehaviour
@@ -128,6 +126,7 @@ public class GameManager : MonoBehaviour
         continueObj.SetActive(false);
         _looperGate = looperGateObj.GetComponent<looperGate>();
         bestLoops = PlayerPrefs.GetInt("Highscore");
+        _bestCleanScore = PlayerPrefs.GetInt("BestCleanScorePref");
         SetBest();
 
         UIManager.UICanvasLoading.SetActive(true);

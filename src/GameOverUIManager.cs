@@ -1,6 +1,6 @@
 using I2.Loc;
+using SIS;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using VoxelBusters.NativePlugins;
 using System.Collections;

@@ -145,12 +145,12 @@ public class PlayerLooper : MonoBehaviour
     }
 
     /// <summary>
-    /// The time argument is ignored; the tween always takes 1.5 s.
+    /// Slides the arms to the idle pose over the given time in seconds.
     /// </summary>
     public void PlayerArmsIdle(float time = 1.5f)
     {
         LeanTween.cancel(Arms);
-        LeanTween.moveLocal(Arms, new Vector3(0, -0.446f, 0.341f), 1.5f)
+        LeanTween.moveLocal(Arms, new Vector3(0, -0.446f, 0.341f), time)
             .setEase(LeanTweenType.easeInOutQuad);
     }
 
@@ -167,6 +167,8 @@ public class PlayerLooper : MonoBehaviour
 
     public void Player50()
     {
+        Arm1.material = gloves50;
+        Arm2.material = gloves50;
     }
 
 

@@ -138,8 +138,8 @@ public class ShopUIManager : MonoBehaviour
     private void BackerClosed(int backerState)
     {
         ShopUI.SetActive(true);
-        // The backer prompt returns only when backerState is 0.
-        BackerPrompt.gameObject.SetActive(backerState == 0 ? true : false);
+        // The backer prompt returns unless backerState is 0 (Continue after becoming a backer).
+        BackerPrompt.gameObject.SetActive(backerState != 0);
         SIS.ShopManager.RefreshAll();
     }
 

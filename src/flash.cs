@@ -2,7 +2,6 @@ using UnityEngine;
 using I2.Loc;
 using UnityEngine.UI;
 using UnityEngine.Analytics;
-using DigitalRuby.Tween;
 using CalriZo;
 using Thinksquirrel.Utilities;
 

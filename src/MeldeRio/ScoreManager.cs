@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using GooglePlayGames;
-using GooglePlayGames.BasicApi;
 using UnityEngine.Purchasing;
 using UnityEngine.SocialPlatforms;
 
