@@ -280,6 +280,10 @@ namespace Example
             Fill(backer, null, new[] { backer.BackerUI.transform, backer.BackerUI.transform }).BackerThanks.SetActive(false);
 
             new GameObject("IAPManager", typeof(IAPManager));
+            // The receipt server is a setting: LOOPER_RECEIPT_URL, else a port on this machine.
+            var validator = new GameObject("ReceiptValidator").AddComponent<ReceiptValidatorServer>();
+            validator.verificationType = VerificationType.both;
+            validator.serverUrl = System.Environment.GetEnvironmentVariable("LOOPER_RECEIPT_URL") ?? "http://localhost:8080/receipts";
             new GameObject("DBManager", typeof(DBManager));
             var shopManager = new GameObject("ShopManager").AddComponent<ShopManager>();
             shopManager.messageWindow = shop.message.gameObject;
