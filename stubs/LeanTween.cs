@@ -293,47 +293,28 @@ public static class LeanTween
             r => go.transform.localPosition = L(from, to, r));
     }
 
-    public static LTDescr moveLocalX(GameObject go, float to, float time)
-    {
-        float from = 0;
-        return Add(go, time, () => from = go.transform.localPosition.x, r =>
-        {
-            Vector3 p = go.transform.localPosition;
-            p.x = L(from, to, r);
-            go.transform.localPosition = p;
-        });
-    }
+    public static LTDescr moveLocalX(GameObject go, float to, float time) => MoveAxis(go, 0, to, time, true);
+    public static LTDescr moveLocalY(GameObject go, float to, float time) => MoveAxis(go, 1, to, time, true);
+    public static LTDescr moveLocalZ(GameObject go, float to, float time) => MoveAxis(go, 2, to, time, true);
+    public static LTDescr moveY(GameObject go, float to, float time) => MoveAxis(go, 1, to, time, false);
 
-    public static LTDescr moveLocalY(GameObject go, float to, float time)
+    // One axis of the local or world position; the other two are left as they are.
+    static LTDescr MoveAxis(GameObject go, int axis, float to, float time, bool local)
     {
         float from = 0;
-        return Add(go, time, () => from = go.transform.localPosition.y, r =>
+        Transform t = go.transform;
+        return Add(go, time, () => from = (local ? t.localPosition : t.position)[axis], r =>
         {
-            Vector3 p = go.transform.localPosition;
-            p.y = L(from, to, r);
-            go.transform.localPosition = p;
-        });
-    }
-
-    public static LTDescr moveLocalZ(GameObject go, float to, float time)
-    {
-        float from = 0;
-        return Add(go, time, () => from = go.transform.localPosition.z, r =>
-        {
-            Vector3 p = go.transform.localPosition;
-            p.z = L(from, to, r);
-            go.transform.localPosition = p;
-        });
-    }
-
-    public static LTDescr moveY(GameObject go, float to, float time)
-    {
-        float from = 0;
-        return Add(go, time, () => from = go.transform.position.y, r =>
-        {
-            Vector3 p = go.transform.position;
-            p.y = L(from, to, r);
-            go.transform.position = p;
+            Vector3 p = local ? t.localPosition : t.position;
+            p[axis] = L(from, to, r);
+            if (local)
+            {
+                t.localPosition = p;
+            }
+            else
+            {
+                t.position = p;
+            }
         });
     }
 
@@ -392,12 +373,8 @@ public static class LeanTween
     public static LTDescr scaleY(GameObject go, float to, float time)
     {
         float from = 0;
-        return Add(go, time, () => from = go.transform.localScale.y, r =>
-        {
-            Vector3 s = go.transform.localScale;
-            s.y = L(from, to, r);
-            go.transform.localScale = s;
-        });
+        Transform t = go.transform;
+        return Add(go, time, () => from = t.localScale.y, r => t.localScale = new Vector3(t.localScale.x, L(from, to, r), t.localScale.z));
     }
 
     // ---- colour and alpha ----
