@@ -29,6 +29,8 @@ namespace Example
             var gm = new GameObject("GameManager").AddComponent<GameManager>();
             gm.Timing = 0.018f;
             gm.GlowColors = new[] { new Color(0, 0.9f, 1), new Color(1, 0.2f, 0.6f), new Color(0.4f, 1, 0.2f), new Color(1, 0.8f, 0), new Color(0.6f, 0.3f, 1) };
+            // As the scene holds it: the first glow colour, which the leaderboard panel reads at load.
+            gm.glowCol = gm.GlowColors[0];
             Track(gm);
 
             var ui = new GameObject("UIManager").AddComponent<uiManager>();

@@ -33,8 +33,11 @@ namespace Heyzap
 
         // Set by the host or a test: the next rewarded videos shown are skipped by the player.
         public static bool PlayerSkips;
+        // Set by the host or a test: how many game seconds a fetch takes to bring a video.
+        public static float FetchSeconds;
 
         static bool _available;
+        static float _availableAt;
         static AdDisplayListener _listener;
 
         static HZIncentivizedAd()
@@ -42,6 +45,7 @@ namespace Heyzap
             Engine.Resetting += () =>
             {
                 PlayerSkips = false;
+                FetchSeconds = 0;
                 _available = false;
                 _listener = null;
             };
@@ -49,13 +53,17 @@ namespace Heyzap
 
         public static void Fetch()
         {
+            if (!_available)
+            {
+                _availableAt = Time.time + FetchSeconds;
+            }
             _available = true;
             Engine.Print("Ad: rewarded video fetched");
         }
 
         public static bool IsAvailable()
         {
-            return _available;
+            return _available && Time.time >= _availableAt;
         }
 
         public static void SetDisplayListener(AdDisplayListener listener)
@@ -65,7 +73,7 @@ namespace Heyzap
 
         public static void Show()
         {
-            if (!_available)
+            if (!IsAvailable())
             {
                 Engine.Print("Ad: no rewarded video to show");
                 return;

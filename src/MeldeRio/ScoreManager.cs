@@ -219,7 +219,7 @@ namespace MeldeRio {
 			_leaderboardQueue.Enqueue(leaderboard);
 			if(!_scoreWaitingComplete) {
 				_scoreWaitingComplete = true;
-				StartCoroutine(ReportScoreToServer(leaderboard, ReportScoreCallback));
+				StartCoroutine(ReportScoreToServer(_leaderboardQueue.Peek(), ReportScoreCallback));
 			}
 		}
 
@@ -394,9 +394,9 @@ namespace MeldeRio {
 				_achievementWaitingComplete = true;
 
 				if(string.IsNullOrEmpty(BaseServiceUrl)) {
-					ReportAchievement(achievement, ReportAchievementCallback);
+					ReportAchievement(_achievementQueue.Peek(), ReportAchievementCallback);
 				} else {
-					StartCoroutine(ReportAchievementToServer(achievement, ReportAchievementCallback));
+					StartCoroutine(ReportAchievementToServer(_achievementQueue.Peek(), ReportAchievementCallback));
 				}
 			}
 		}

@@ -237,6 +237,7 @@ namespace UnityEngine
 
         public static void Step()
         {
+            Time.Advance();
             foreach (Component c in _pendingStart.ToList())
             {
                 if (c.destroyed || !((Behaviour)c).isActiveAndEnabled) continue;
@@ -250,7 +251,6 @@ namespace UnityEngine
             RunCoroutines();
             Updated?.Invoke(Time.deltaTime);
             Broadcast("LateUpdate", null, true);
-            Time.Advance();
             foreach (var (obj, at) in _destroyQueue.ToList())
             {
                 if (at > Time.time + 1e-4f) continue;
@@ -348,7 +348,7 @@ namespace UnityEngine
                     continue;
                 }
                 object w = co.waitingFor;
-                if (w is WaitForSeconds && Time.time + Time.deltaTime < co.resumeAt - 1e-5f) continue;
+                if (w is WaitForSeconds && Time.time < co.resumeAt - 1e-5f) continue;
                 if (w is CustomYieldInstruction custom && custom.keepWaiting) continue;
                 if (w is Coroutine other && !other.done) continue;
                 Advance(co);

@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using CalriZo;
+using MeldeRio;
+using SelriniaReporter;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+using Xunit;
+
+public class ServiceTests : SceneTest
+{
+    const string Ok = "{\"error\":{\"code\":0}}";
+
+    /// <summary>
+    /// A score web service on 127.0.0.1 that records each post's path and form, and the most
+    /// posts to one path it was answering at once.
+    /// </summary>
+    sealed class Service : IDisposable
+    {
+        readonly HttpListener _listener = new HttpListener();
+        readonly Dictionary<string, int> _open = new Dictionary<string, int>();
+        public readonly string Url;
+        public readonly List<(string Path, Dictionary<string, string> Form)> Posts = new List<(string, Dictionary<string, string>)>();
+        public int MostAtOnce;
+        public Func<string, Dictionary<string, string>, string> Answer = (path, form) => Ok;
+
+        public Service()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _listener.Prefixes.Add(Url + "/");
+            _listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    HttpListenerContext c;
+                    try { c = await _listener.GetContextAsync(); } catch { return; }
+                    _ = Task.Run(() => Handle(c));
+                }
+            });
+        }
+
+        void Handle(HttpListenerContext c)
+        {
+            string path = c.Request.Url.AbsolutePath;
+            var form = new StreamReader(c.Request.InputStream).ReadToEnd().Split('&', StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => p.Split('=')).ToDictionary(p => WebUtility.UrlDecode(p[0]), p => WebUtility.UrlDecode(p[1]));
+            lock (Posts)
+            {
+                Posts.Add((path, form));
+                _open[path] = _open.GetValueOrDefault(path) + 1;
+                MostAtOnce = Math.Max(MostAtOnce, _open[path]);
+            }
+            Thread.Sleep(30);
+            byte[] reply = Encoding.UTF8.GetBytes(Answer(path, form));
+            lock (Posts) _open[path]--;
+            c.Response.OutputStream.Write(reply);
+            c.Response.Close();
+        }
+
+        public List<string> Sent(string path, string field)
+        {
+            lock (Posts) return Posts.Where(p => p.Path == "/scores/" + path).Select(p => p.Form[field]).ToList();
+        }
+
+        public void Dispose() => _listener.Close();
+    }
+
+    [Fact]
+    public void AchievementProgressIsKeptAcrossARestartAndThePanelsShow()
+    {
+        MainScene();
+        Social.AchievementDescriptions.Add(new AchievementDescription("gp_firstjump", "First Jump", "", ""));
+        Do("wait 8", "click MenuUIManager.Start_OnClick", "wait 1", "tap", "wait 0.5");
+        Assert.Equal(100, Social.Progress["gp_firstjump"]);
+        Assert.Equal(1, Social.Progress["gp_100jumps"]);
+        Do("quit");
+
+        MainScene();
+        Do("wait 8", "click MenuUIManager.Leader_OnClick", "click MenuUIManager.Achieve_OnClick");
+        Assert.Equal(1, Social.LeaderboardUIShown);
+        List<string> screen = Screen();
+        Assert.Contains(screen, l => l.Contains("First Jump 100%\n100jumps 1%\n1000jumps 0%"));
+        Assert.Empty(Social.Progress);
+    }
+
+    [Fact]
+    public void WebServiceGetsScoresAndAchievementsOneAtATimeAfterProgressIsFetched()
+    {
+        using var service = new Service();
+        service.Answer = (path, form) => path.EndsWith("getAchievements")
+            ? "{\"response\":{\"achievements\":[{\"achievement_id\":\"firstjump\",\"percent_completed\":0},"
+              + "{\"achievement_id\":\"100jumps\",\"percent_completed\":50}]},\"error\":{\"code\":0}}"
+            : Ok;
+        StartRun();
+        Do("wait 1", "tap", "wait 0.5");
+        ScoreManager.Instance.BaseServiceUrl = service.Url;
+        ScoreManager.Instance.SetUserId("u7");
+        Do("wait 1");
+        // Lower server progress (firstjump) is re-reported.
+        Assert.Equal(new[] { "firstjump" }, Jumps(service));
+        Assert.Equal("100", service.Sent("reportAchievement", "percent_complete")[0]);
+        Assert.Equal(50, ScoreManager.Instance.GetAchievement("100jumps").PercentageComplete());
+
+        Do("tap", "wait 1");
+        Assert.Equal(new[] { "firstjump", "100jumps", "1000jumps", "10000jumps" }, Jumps(service));
+        Assert.Contains(("100jumps", "51"), service.Sent("reportAchievement", "achievement_id").Zip(service.Sent("reportAchievement", "percent_complete")));
+        Assert.Equal(51, Social.Progress["gp_100jumps"]);
+
+        Do("wait 14");
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<GameOverUIManager>());
+        Assert.Equal(new[] { "Loops", "Streak", "CleanLoops" }, service.Sent("reportScore", "leaderboard_id"));
+        Assert.Equal(new[] { "gp_Loops", "gp_Streak", "gp_CleanLoops" }, Social.ReportedScores.Select(s => s.BoardId));
+        Assert.Equal(service.Sent("reportScore", "score"), Social.ReportedScores.Select(s => s.Score.ToString()));
+        lock (service.Posts)
+        {
+            Assert.Equal("/scores/getAchievements", service.Posts[0].Path);
+            Assert.All(service.Posts, p => Assert.Equal("u7", p.Form["user_id"]));
+        }
+        Assert.Equal(1, service.MostAtOnce);
+    }
+
+    [Fact]
+    public void AFailedReportDropsTheHeadAndTheNextReportResumesTheRest()
+    {
+        using var service = new Service();
+        bool failed = false;
+        service.Answer = (path, form) =>
+        {
+            if (!path.EndsWith("reportAchievement") || failed) return Ok;
+            failed = true;
+            return "{\"error\":{\"code\":3,\"message\":\"busy\"}}";
+        };
+        StartRun();
+        ScoreManager.Instance.BaseServiceUrl = service.Url;
+        ScoreManager.Instance.SetUserId("u7");
+        Do("wait 0.5", "tap", "wait 0.3");
+        Assert.Equal(new[] { "firstjump" }, Jumps(service));
+        Assert.Empty(Social.Progress);
+
+        // The next change (a loop) starts reporting again; the jumps still queued must go too.
+        Do("wait 3");
+        Assert.Contains("firstloop", service.Sent("reportAchievement", "achievement_id"));
+        Assert.Equal(new[] { "firstjump", "100jumps", "1000jumps", "10000jumps" }, Jumps(service));
+        Assert.Equal(1, Social.Progress["gp_100jumps"]);
+    }
+
+    [Fact]
+    public void AnUnreachablePromotionClosesAndStaysClosedWhenTheMenuAsksForIt()
+    {
+        ToMenu();
+        var promo = MelviRo.SelriniaPromo.Instance;
+        Assert.True(promo.VideoReady);
+        Assert.True(promo.Canvas == null);
+        Assert.False(promo.GetComponent<UnityEngine.Video.VideoPlayer>().isPlaying);
+        Assert.False(AudioController.SoundMuted || AudioController.Paused);
+        Assert.False(GameManager.Instance.UIManager.UICanvasLoading.activeSelf);
+    }
+
+    [Fact]
+    public void AnErrorLoggedIsReportedWithTheAppVersion()
+    {
+        ToMenu();
+        Debug.LogWarning("low memory");
+        Debug.LogError("texture missing");
+        SentReport report = Assert.Single(SelriniaReportClient.Reports);
+        Assert.Equal("texture missing", report.Message);
+        Assert.Equal(CurrentBundleVersion.Version, report.ApplicationVersion);
+    }
+
+    [Fact]
+    public void RunnerJumpsBoostsLandsWithAShakeAndRecyclesSegments()
+    {
+        Example.RunnerScene.Load(Data);
+        var player = UnityEngine.Object.FindObjectOfType<Player>();
+        var body = player.GetComponent<Rigidbody>();
+        bool boosted = false;
+        Action<float> watch = _ => boosted |= player.boostOn.activeSelf;
+        Engine.Updated += watch;
+        try
+        {
+            // Off the end of the start piece, over the gap onto the next, higher than 2.4 above it.
+            Do("wait 1.4", "tap");
+            Assert.True(body.velocity.y > 4);
+            Do("wait 0.1", "hold 0.3");
+        }
+        finally
+        {
+            Engine.Updated -= watch;
+        }
+        Assert.True(boosted);
+        Assert.False(player.boostOn.activeSelf);
+        Assert.Equal(5, body.velocity.z, 1);
+        Assert.True(Camera.main.fieldOfView > 80 && Camera.main.transform.localPosition.z > -0.75f);
+        Assert.Equal(50, body.drag);
+        Do("wait 0.1");
+        Assert.Equal(0, body.drag);
+        Assert.Equal(0, Thinksquirrel.Utilities.CameraShake.Shakes);
+        Do("wait 1");
+        Assert.Equal(1, Thinksquirrel.Utilities.CameraShake.Shakes);
+        Assert.Equal(60, Camera.main.fieldOfView, 1);
+
+        Dictionary<Segment, float> first = UnityEngine.Object.FindObjectsOfType<Segment>().ToDictionary(s => s, s => s.transform.position.z);
+        Do("wait 8");
+        Segment[] now = UnityEngine.Object.FindObjectsOfType<Segment>();
+        Assert.Equal(5, now.Length);
+        Assert.True(now.Max(s => s.transform.position.z) > Player.distanceTravelled + 20);
+        // RecycleOffset 10: each one left that far behind is gone.
+        Assert.Contains(first, p => p.Key == null);
+        Assert.All(first.Where(p => p.Value + 10 < Player.distanceTravelled), p => Assert.True(p.Key == null));
+        Assert.Null(GameObject.Find("StartPiece(Clone)"));
+    }
+
+    [Fact]
+    public void ThePageIsFittedToTheSafeAreaAndTheIPhoneXIsKnown()
+    {
+        MainScene();
+        (UnityEngine.Screen.width, UnityEngine.Screen.height, UnityEngine.Screen.safeArea) = (1125, 2436, new Rect(0, 102, 1125, 2202));
+        Do("wait 0.05");
+        RectTransform page = UnityEngine.Object.FindObjectOfType<SetCanvasSize>().PageContent;
+        Assert.Equal(new Vector2(0, 102 / 2436f), page.anchorMin);
+        Assert.Equal(new Vector2(1, 2304 / 2436f), page.anchorMax);
+        Do("turn", "wait 0.05");
+        Assert.Equal(new Vector2(1, 1), page.anchorMax);
+        try
+        {
+            Assert.Equal(new[] { true, true, false }, new[] { "iPhone10,3", "iPhone10,6", "iPhone11,2" }
+                .Select(m => { SystemInfo.deviceModel = m; return SetCanvasSize.IsiPhoneX(); }));
+        }
+        finally
+        {
+            SystemInfo.deviceModel = "Host";
+        }
+    }
+
+    static List<string> Jumps(Service s) => s.Sent("reportAchievement", "achievement_id").Where(i => i.Contains("jump")).ToList();
+
+    void MainScene() => Example.MainScene.Load(Data);
+}
+
+public class BezierTests
+{
+    [Fact]
+    public void APointIsAtAnEvenFractionOfTheLength()
+    {
+        // x = 10 t^3: the curve parameter runs unevenly along the line.
+        var curve = new LTBezier(Vector3.zero, Vector3.zero, Vector3.zero, new Vector3(10, 0, 0), 0.01f);
+        Assert.Equal(10, curve.length, 3);
+        Assert.Equal(5, curve.point(0.5f).x, 2);
+        Assert.Equal(2.5f, curve.point(0.25f).x, 2);
+        Assert.Equal(10, curve.point(1).x, 3);
+    }
+}
