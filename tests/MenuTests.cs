@@ -19,23 +19,18 @@ public class MenuTests : SceneTest
     static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
 
     /// <summary>
-    /// Frames until done holds (at most 30 s of play).
+    /// The next continue offer or game over; the screen just left goes at the end of the frame.
     /// </summary>
-    void Until(Func<bool> done)
-    {
-        int i = 0;
-        do Do("wait 0.1"); while (!done() && ++i < 300);
-        Assert.True(done());
-    }
-
     ContinueUIManager Offer()
     {
+        Do("wait 0.1");
         Until(() => Find<ContinueUIManager>() != null);
         return Find<ContinueUIManager>();
     }
 
     GameOverUIManager Over()
     {
+        Do("wait 0.1");
         Until(() => Find<GameOverUIManager>() != null);
         Do("wait 1");
         return Find<GameOverUIManager>();

@@ -29,18 +29,6 @@ public class RunTests : SceneTest
     }
 
     /// <summary>
-    /// Frames until the condition holds (at most 15 s).
-    /// </summary>
-    void Until(Func<bool> condition)
-    {
-        for (int i = 0; i < 900 && !condition(); i++)
-        {
-            Do("wait 0.02");
-        }
-        Assert.True(condition());
-    }
-
-    /// <summary>
     /// n loops by putting the gate's trigger on the player for a frame, then back.
     /// </summary>
     void Loops(int n)

@@ -46,6 +46,18 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>
+    /// Frames until the condition holds (at most 30 s).
+    /// </summary>
+    protected void Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 1500 && !condition(); i++)
+        {
+            Do("wait 0.02");
+        }
+        Assert.True(condition());
+    }
+
+    /// <summary>
     /// The lines the host's screen command prints.
     /// </summary>
     protected List<string> Screen()

@@ -16,66 +16,6 @@ using Xunit;
 
 public class ServiceTests : SceneTest
 {
-    const string Ok = "{\"error\":{\"code\":0}}";
-
-    /// <summary>
-    /// A score web service on 127.0.0.1 that records each post's path and form, and the most
-    /// posts to one path it was answering at once.
-    /// </summary>
-    sealed class Service : IDisposable
-    {
-        readonly HttpListener _listener = new HttpListener();
-        readonly Dictionary<string, int> _open = new Dictionary<string, int>();
-        public readonly string Url;
-        public readonly List<(string Path, Dictionary<string, string> Form)> Posts = new List<(string, Dictionary<string, string>)>();
-        public int MostAtOnce;
-        public Func<string, Dictionary<string, string>, string> Answer = (path, form) => Ok;
-
-        public Service()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _listener.Prefixes.Add(Url + "/");
-            _listener.Start();
-            Task.Run(async () =>
-            {
-                while (true)
-                {
-                    HttpListenerContext c;
-                    try { c = await _listener.GetContextAsync(); } catch { return; }
-                    _ = Task.Run(() => Handle(c));
-                }
-            });
-        }
-
-        void Handle(HttpListenerContext c)
-        {
-            string path = c.Request.Url.AbsolutePath;
-            var form = new StreamReader(c.Request.InputStream).ReadToEnd().Split('&', StringSplitOptions.RemoveEmptyEntries)
-                .Select(p => p.Split('=')).ToDictionary(p => WebUtility.UrlDecode(p[0]), p => WebUtility.UrlDecode(p[1]));
-            lock (Posts)
-            {
-                Posts.Add((path, form));
-                _open[path] = _open.GetValueOrDefault(path) + 1;
-                MostAtOnce = Math.Max(MostAtOnce, _open[path]);
-            }
-            Thread.Sleep(30);
-            byte[] reply = Encoding.UTF8.GetBytes(Answer(path, form));
-            lock (Posts) _open[path]--;
-            c.Response.OutputStream.Write(reply);
-            c.Response.Close();
-        }
-
-        public List<string> Sent(string path, string field)
-        {
-            lock (Posts) return Posts.Where(p => p.Path == "/scores/" + path).Select(p => p.Form[field]).ToList();
-        }
-
-        public void Dispose() => _listener.Close();
-    }
-
     [Fact]
     public void AchievementProgressIsKeptAcrossARestartAndThePanelsShow()
     {
@@ -97,11 +37,11 @@ public class ServiceTests : SceneTest
     [Fact]
     public void WebServiceGetsScoresAndAchievementsOneAtATimeAfterProgressIsFetched()
     {
-        using var service = new Service();
+        using var service = new TestServer();
         service.Answer = (path, form) => path.EndsWith("getAchievements")
             ? "{\"response\":{\"achievements\":[{\"achievement_id\":\"firstjump\",\"percent_completed\":0},"
               + "{\"achievement_id\":\"100jumps\",\"percent_completed\":50}]},\"error\":{\"code\":0}}"
-            : Ok;
+            : TestServer.Ok;
         StartRun();
         Do("wait 1", "tap", "wait 0.5");
         ScoreManager.Instance.BaseServiceUrl = service.Url;
@@ -133,11 +73,11 @@ public class ServiceTests : SceneTest
     [Fact]
     public void AFailedReportDropsTheHeadAndTheNextReportResumesTheRest()
     {
-        using var service = new Service();
+        using var service = new TestServer();
         bool failed = false;
         service.Answer = (path, form) =>
         {
-            if (!path.EndsWith("reportAchievement") || failed) return Ok;
+            if (!path.EndsWith("reportAchievement") || failed) return TestServer.Ok;
             failed = true;
             return "{\"error\":{\"code\":3,\"message\":\"busy\"}}";
         };
@@ -243,7 +183,7 @@ public class ServiceTests : SceneTest
         }
     }
 
-    static List<string> Jumps(Service s) => s.Sent("reportAchievement", "achievement_id").Where(i => i.Contains("jump")).ToList();
+    static List<string> Jumps(TestServer s) => s.Sent("reportAchievement", "achievement_id").Where(i => i.Contains("jump")).ToList();
 
     void MainScene() => Example.MainScene.Load(Data);
 }

@@ -17,10 +17,7 @@ public class ShopTests : SceneTest
 {
     const string Pack = "com.selrinia.looper.creditpack1", NoAds = "com.selrinia.looper.removeads";
 
-    // The receipt server: answers every post with Reply and keeps each post's form fields.
-    readonly HttpListener server = new HttpListener();
-    readonly List<Dictionary<string, string>> posts = new List<Dictionary<string, string>>();
-    string reply = "[]";
+    readonly TestServer server = new TestServer { Answer = (path, form) => "[]" };
 
     static ShopUIManager Shop => UnityEngine.Object.FindObjectOfType<ShopUIManager>();
     static StoreUIManager Store => UnityEngine.Object.FindObjectOfType<StoreUIManager>();
@@ -31,49 +28,12 @@ public class ShopTests : SceneTest
     /// </summary>
     void Load()
     {
-        if (!server.IsListening)
-        {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            server.Prefixes.Add("http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/");
-            free.Stop();
-            server.Start();
-            Task.Run(Serve);
-        }
         Example.MainScene.Load(Data);
-        UnityEngine.Object.FindObjectOfType<ReceiptValidatorServer>().serverUrl = server.Prefixes.First() + "receipts";
+        UnityEngine.Object.FindObjectOfType<ReceiptValidatorServer>().serverUrl = server.Url + "/receipts";
     }
-
-    void Serve()
-    {
-        while (true)
-        {
-            HttpListenerContext c;
-            try { c = server.GetContext(); }
-            catch (Exception) { return; }
-            string body = new StreamReader(c.Request.InputStream).ReadToEnd();
-            lock (posts)
-            {
-                posts.Add(body.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => WebUtility.UrlDecode(p[1])));
-            }
-            byte[] answer = System.Text.Encoding.UTF8.GetBytes(reply);
-            c.Response.OutputStream.Write(answer, 0, answer.Length);
-            c.Response.Close();
-        }
-    }
-
-    void Until(Func<bool> condition)
-    {
-        for (int i = 0; i < 600 && !condition(); i++)
-        {
-            Do("wait 0.05");
-        }
-        Assert.True(condition());
-    }
-
     public override void Dispose()
     {
-        server.Close();
+        server.Dispose();
         base.Dispose();
     }
 
@@ -143,7 +103,7 @@ public class ShopTests : SceneTest
         Load();
         Do("wait 8", "click MenuUIManager.Shop_OnClick", "wait 0.6");
         Assert.Equal("20 Credits", Shop.VideoAmountText.text);
-        reply = "[\"" + Pack + "\"]";
+        server.Answer = (path, form) => "[\"" + Pack + "\"]";
         FakeStore.PayNext(Pack);
         ShopManager.GetIAPItem(Pack).Purchase();
         Do("wait 0.05");
@@ -159,8 +119,8 @@ public class ShopTests : SceneTest
         Do("wait 0.05");
         Assert.Contains("Purchase failed: PaymentDeclined", Screen());
         Assert.Equal(0, Credits);
-        Assert.Empty(posts);
-        reply = "[\"" + Pack + "\"]";
+        Assert.Empty(server.Posts);
+        server.Answer = (path, form) => "[\"" + Pack + "\"]";
         FakeStore.PayNext(Pack);
         ShopManager.GetIAPItem(Pack).Purchase();
         Do("wait 0.05");
@@ -179,25 +139,25 @@ public class ShopTests : SceneTest
         DBManager.SetPurchase(NoAds);
         Do("wait 0.05");
         Assert.False(DBManager.isPurchased(NoAds));
-        Assert.Empty(posts);
+        Assert.Empty(server.Posts);
 
-        reply = "[\"" + NoAds + "\"]";
+        server.Answer = (path, form) => "[\"" + NoAds + "\"]";
         FakeStore.PayNext(NoAds);
         IAPManager.PurchaseProduct(NoAds);
         Do("wait 0.05");
         Assert.True(DBManager.isPurchased(NoAds));
-        Assert.Equal("GooglePlay", posts[0]["store"]);
-        var sent = SIS.SimpleJSON.JSON.Parse(posts[0]["receipt"]);
+        Assert.Equal("GooglePlay", server.Posts[0].Form["store"]);
+        var sent = SIS.SimpleJSON.JSON.Parse(server.Posts[0].Form["receipt"]);
         Assert.Equal("com.selrinia.looper", (string)sent["bundle_id"]);
         Assert.Equal(NoAds, (string)sent["in_app"][0]["product_id"]);
         Assert.StartsWith("token-" + NoAds, (string)sent["in_app"][0]["receipt"]);
 
         // The next start posts the restored receipt again; now the server rejects it.
         Do("quit");
-        reply = "[]";
+        server.Answer = (path, form) => "[]";
         Load();
         Do("wait 0.05");
-        Assert.Equal(2, posts.Count);
+        Assert.Equal(2, server.Posts.Count);
         Assert.False(DBManager.isPurchased(NoAds));
         Assert.Contains(IAPManager.controller.products.WithID(NoAds), ((FakeStoreController)IAPManager.controller).confirmed);
     }
