@@ -222,19 +222,6 @@ public static class LeanTween
         return d;
     }
 
-    // Host-facing: whether any tween is running (or waiting on its delay) on the object.
-    public static bool isTweening(GameObject go)
-    {
-        foreach (LTDescr d in Tweens)
-        {
-            if (!d.done && ReferenceEquals(d.target, go))
-            {
-                return true;
-            }
-        }
-        return false;
-    }
-
     public static void cancel(GameObject go)
     {
         if (ReferenceEquals(go, null))
@@ -293,7 +280,6 @@ public static class LeanTween
             r => go.transform.localPosition = L(from, to, r));
     }
 
-    public static LTDescr moveLocalX(GameObject go, float to, float time) => MoveAxis(go, 0, to, time, true);
     public static LTDescr moveLocalY(GameObject go, float to, float time) => MoveAxis(go, 1, to, time, true);
     public static LTDescr moveLocalZ(GameObject go, float to, float time) => MoveAxis(go, 2, to, time, true);
     public static LTDescr moveY(GameObject go, float to, float time) => MoveAxis(go, 1, to, time, false);

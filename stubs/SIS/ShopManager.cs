@@ -113,11 +113,6 @@ namespace SIS
 
         private bool _purchased;
 
-        public bool IsPurchased
-        {
-            get { return _purchased; }
-        }
-
         // Sets the id and the labels (without calling Refresh, which subclasses extend).
         public virtual void Init(IAPObject obj)
         {

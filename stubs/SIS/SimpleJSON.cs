@@ -91,11 +91,6 @@ namespace SIS.SimpleJSON
             get { return this as JSONArray ?? new JSONArray(); }
         }
 
-        public JSONClass AsObject
-        {
-            get { return this as JSONClass ?? new JSONClass(); }
-        }
-
         internal abstract void Write(Utf8JsonWriter writer);
 
         public override string ToString()

@@ -13,12 +13,9 @@ namespace UnityEngine
         public string currentState { get; private set; }
 
         public void SetBool(string name, bool value) => _parameters[name] = value;
-        public bool GetBool(string name) => _parameters.TryGetValue(name, out object v) && v is bool b && b;
         public void SetTrigger(string name) => _parameters[name] = true;
         public void SetFloat(string name, float value) => _parameters[name] = value;
         public float GetFloat(string name) => _parameters.TryGetValue(name, out object v) && v is float f ? f : 0;
-        public void SetInteger(string name, int value) => _parameters[name] = value;
-        public int GetInteger(string name) => _parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
         public void Play(string stateName) => currentState = stateName;
     }
 

@@ -54,7 +54,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Engine.Destroy(obj, 0);
         public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object obj) { }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
@@ -163,7 +162,6 @@ namespace UnityEngine
         public static GameObject FindWithTag(string tag) =>
             Engine.Objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
 
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
     }
 
     public class Component : Object
@@ -225,7 +223,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -298,12 +295,6 @@ namespace UnityEngine
             set => localPos = value;
         }
 
-        public Quaternion localRotation
-        {
-            get => localRot;
-            set => localRot = value;
-        }
-
         public Vector3 localEulerAngles
         {
             get => localRot.eulerAngles;
@@ -360,7 +351,6 @@ namespace UnityEngine
 
         static float Div(float a, float b) => Math.Abs(b) < 1e-9f ? 0 : a / b;
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
     }
 
     public class RectTransform : Transform

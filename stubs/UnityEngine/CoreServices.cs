@@ -10,9 +10,6 @@ namespace UnityEngine
 {
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type type) { } }
 
     public static partial class Physics
     {
@@ -28,9 +25,6 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static int frameCount { get; private set; }
         public static float deltaTime => FrameTime * timeScale;
-        public static float unscaledDeltaTime => FrameTime;
-        public static float fixedDeltaTime => FrameTime;
-        public static float realtimeSinceStartup => unscaledTime;
 
         internal static void Reset()
         {
@@ -123,9 +117,7 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; }
         public static string persistentDataPath { get; private set; } = "savedata";
         public static string identifier => "com.selrinia.looper";
-        public static string version => "1.5";
         public static RuntimePlatform platform => RuntimePlatform.Android;
-        public static bool isEditor => false;
 
         public static void OpenURL(string url) => Engine.Print("OpenURL: " + url);
         public static void Quit() => Engine.Quit();
@@ -152,7 +144,6 @@ namespace UnityEngine
         public static void Log(object message) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
 
         public static void LogException(Exception exception)
         {
@@ -201,9 +192,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") =>
             _values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
 
-        public static bool HasKey(string key) => _values.ContainsKey(key);
-        public static void DeleteKey(string key) => _values.Remove(key);
-        public static void DeleteAll() => _values.Clear();
     }
 
     public class TextAsset : Object

@@ -15,7 +15,6 @@ namespace UnityEngine
         readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
 
         public Shader shader;
-        public Texture mainTexture;
 
         public Material(Shader shader)
         {
@@ -28,7 +27,6 @@ namespace UnityEngine
         {
             name = source.name;
             shader = source.shader;
-            mainTexture = source.mainTexture;
             foreach (var pair in source._colors)
             {
                 _colors[pair.Key] = pair.Value;
@@ -107,7 +105,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public Color color = Color.white;
-        public float intensity = 1;
     }
 
     public class Camera : Behaviour
@@ -164,39 +161,10 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width;
-        public int height;
-    }
-
-    public class Texture2D : Texture
-    {
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
-    }
-
-    public class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth)
-        {
-            this.width = width;
-            this.height = height;
-        }
-    }
-
-    public class AudioClip : Object
-    {
-        public float length { get; private set; }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0 };
     }
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
         public bool playOnAwake = true;
         public bool isPlaying { get; private set; }
 

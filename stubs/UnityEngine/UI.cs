@@ -1,12 +1,11 @@
-// Stand-in for the Unity engine's UI system (UnityEngine.UI graphics, buttons and toggles),
-// its EventSystem and UnityEvents. They hold state; Button and Toggle events are invoked in code.
+// Stand-in for the Unity engine's UI system (UnityEngine.UI graphics and toggles), its EventSystem
+// and UnityEvents. They hold state; Toggle events are invoked in code.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
     /// <summary>
@@ -28,32 +27,6 @@ namespace UnityEngine.Events
     }
 
     // Runtime listeners are not copied by Instantiate, persistent ones are, as in the engine.
-    [Serializable]
-    public class UnityEvent
-    {
-        readonly List<UnityAction> _listeners = new List<UnityAction>();
-        [SerializeField] List<PersistentCall> m_Calls = new List<PersistentCall>();
-
-        public void AddPersistentListener(Object target, string methodName) =>
-            m_Calls.Add(new PersistentCall { target = target, methodName = methodName });
-
-        public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
-
-        public void Invoke()
-        {
-            foreach (UnityAction call in _listeners.ToArray())
-            {
-                call();
-            }
-            foreach (PersistentCall call in m_Calls.ToArray())
-            {
-                call.Invoke(null);
-            }
-        }
-    }
-
     [Serializable]
     public class UnityEvent<T0>
     {
@@ -163,22 +136,6 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-    }
-
-    public class Button : Selectable
-    {
-        [Serializable]
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
-
-        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick
-        {
-            get => m_OnClick;
-            set => m_OnClick = value;
-        }
     }
 
     public class Toggle : Selectable

@@ -48,11 +48,6 @@ namespace UnityEngine
 
         public string url { get; private set; }
 
-        public bool isDone
-        {
-            get { return _task.IsCompleted; }
-        }
-
         public override bool keepWaiting
         {
             get
@@ -133,15 +128,6 @@ namespace UnityEngine
                 return default(T);
             }
             return JsonSerializer.Deserialize<T>(json, Options);
-        }
-
-        public static string ToJson(object obj)
-        {
-            if (obj == null)
-            {
-                return string.Empty;
-            }
-            return JsonSerializer.Serialize(obj, obj.GetType(), Options);
         }
 
         static void FieldsOnly(JsonTypeInfo info)
