@@ -11,7 +11,6 @@ public static class AudioController
     public static readonly List<string> PlayedMusic = new List<string>();
     public static readonly Dictionary<string, float> CategoryVolumes = new Dictionary<string, float>();
 
-    public static string LastSound { get; private set; }
     // The music playing until it is stopped or replaced; null when none.
     public static string CurrentMusic { get; private set; }
     public static bool Paused { get; private set; }
@@ -27,7 +26,6 @@ public static class AudioController
         PlayedSounds.Clear();
         PlayedMusic.Clear();
         CategoryVolumes.Clear();
-        LastSound = null;
         CurrentMusic = null;
         Paused = false;
         SoundMuted = false;
@@ -36,7 +34,6 @@ public static class AudioController
     public static void Play(string audioID)
     {
         PlayedSounds.Add(audioID);
-        LastSound = audioID;
     }
 
     public static void Play(string audioID, Transform parentObj)

@@ -18,8 +18,6 @@ namespace SIS
         // {"Currency": {name: amount}, "Purchase": {id: count}, "Player": {key: value}}
         public JSONNode gameData;
 
-        private string _saved;
-
         static DBManager()
         {
             Engine.Resetting += () => instance = null;
@@ -29,13 +27,6 @@ namespace SIS
         {
             instance = this;
             Load();
-        }
-
-        // Also catches direct edits of gameData (e.g. a spend through the currency node).
-        protected virtual void Update()
-        {
-            if (gameData.ToString() != _saved)
-                Save();
         }
 
         protected virtual void OnApplicationPause(bool paused)
@@ -82,8 +73,7 @@ namespace SIS
 
         private void Save()
         {
-            _saved = gameData.ToString();
-            PlayerPrefs.SetString(prefsKey, _saved);
+            PlayerPrefs.SetString(prefsKey, gameData.ToString());
             PlayerPrefs.Save();
         }
 
