@@ -16,8 +16,10 @@ namespace Example
     public static class MainScene
     {
         // Where each block of the two sets lands on the track (z); blocks 1 and 4 of a set are
-        // tagged kill and strike as lightning, the others fall.
-        static readonly float[][] BlockSpots = { new[] { 5f, 9f, 12f, 7f, 4f, 13f }, new[] { 11f, 6f, 9f, 4.5f, 13f, 7.5f } };
+        // tagged kill and strike as lightning, the others fall. A hop keeps the feet above a
+        // block's top for about 5.9 units of z and the track is 14.25 long, so one hop a loop is
+        // all there is room for: each set lies within 2.5 units, and one hop clears all six blocks.
+        static readonly float[][] BlockSpots = { new[] { 9f, 7.5f, 10f, 8f, 9.5f, 8.5f }, new[] { 6.5f, 5f, 7.5f, 5.5f, 7f, 6f } };
         static readonly Vector3 BlockSetPosition = new Vector3(1.3f, 9f, 8.5f);
 
         public static void Load(string dataPath)

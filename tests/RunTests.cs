@@ -29,18 +29,23 @@ public class RunTests : SceneTest
     }
 
     /// <summary>
-    /// n loops by putting the gate's trigger on the player for a frame, then back.
+    /// n loops played as a player plays them: one tap a loop, by where the player is. The feet
+    /// clear a block's top from about 1.8 to 7.7 units past the tap, so the tap comes 4.85 units
+    /// short of the middle of the block set.
     /// </summary>
     void Loops(int n)
     {
-        Transform gate = Game.looperGateObj.transform;
-        Vector3 at = gate.position;
-        for (int i = 0; i < n; i++)
+        GameObject[] set = Game.dropper.BlocksObjs[0].activeSelf ? Game.dropper.Blocks : Game.dropper.Blocks1;
+        float tapAt = (set.Min(b => b.transform.position.z) + set.Max(b => b.transform.position.z)) / 2 - 4.85f;
+        for (int end = Game.loops + n; Game.loops < end;)
         {
-            gate.position = Runner.transform.position;
-            Do("wait 0.02");
-            gate.position = at;
-            Do("wait 0.02");
+            int loop = Game.loops;
+            Until(() => Z >= tapAt || Game.loops > loop);
+            if (Game.loops == loop)
+            {
+                Do("tap");
+            }
+            Until(() => Game.loops > loop);
         }
     }
 
@@ -95,7 +100,7 @@ public class RunTests : SceneTest
         Dropper d = Game.dropper;
         GameObject[] set = d.BlocksObjs[0].activeSelf ? d.Blocks : d.Blocks1;
         looperGate g = Game.looperGateObj.GetComponent<looperGate>();
-        Until(() => Game.loops == 1);
+        Loops(1);
         Assert.Equal("1", g.loops.text);
         Assert.Equal("LOOP", g.loopText.text);
         Assert.Equal("1", Game.creditText.text);
@@ -115,6 +120,7 @@ public class RunTests : SceneTest
         Assert.DoesNotContain("LOOPS - YOUR BEST", Screen());
         Assert.Contains("highscore", AudioController.PlayedSounds);
         Loops(43);
+        Assert.All(set, b => Assert.Equal(0.5f, b.transform.position.y, 2));
         Assert.True(Game.particles.activeSelf);
         Assert.NotSame(Runner.gloves50, Runner.Arm1.sharedMaterial);
         Loops(1);
@@ -191,7 +197,7 @@ public class RunTests : SceneTest
     [Fact]
     public void PayingContinuesAfterACountAtTheSpeedReachedBeforeTheDeath()
     {
-        Saved(("BackerPref", 1));
+        Saved(("BackerPref", 1), ("Tutorial", 2));
         StartRun();
         Loops(3);
         Assert.Equal(6, DBManager.GetFunds("credits"));
