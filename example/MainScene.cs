@@ -141,6 +141,8 @@ namespace Example
         static void Hud(GameManager gm, Transform page)
         {
             gm.creditText = Ui<Text>("Credits", page);
+            // As the scene holds it: a plain number, which a purchase confirmed before the intro parses.
+            gm.creditText.text = "0";
             gm.creditImage = Ui<Image>("CreditImage", page).rectTransform;
             gm.creditUp = Ui<Image>("CreditUp", page).rectTransform;
             gm.creditBackerUp = Ui<Text>("CreditBackerUp", page).rectTransform;

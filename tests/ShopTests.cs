@@ -107,7 +107,7 @@ public class ShopTests : SceneTest
     }
 
     [Fact]
-    public void ARefusedPackShowsTheStoresMessageAndAPaidOneIsVerifiedAndAddsItsCredits()
+    public void ARefusedPackShowsTheStoresMessageAPaidOneAddsItsCreditsAndPaidRemoveAdsTakesTheBannerAway()
     {
         Load();
         Do("wait 8", "click MenuUIManager.Shop_OnClick", "wait 0.6");
@@ -125,6 +125,15 @@ public class ShopTests : SceneTest
         Assert.Contains(IAPManager.controller.products.WithID(Pack), ((FakeStoreController)IAPManager.controller).confirmed);
         Do("wait 2.5");
         Assert.Contains("50", Screen());
+
+        Do("click ShopUIManager.BecomeBacker_OnClick", "click BackerUIMenuManager.Backer_OnClick", "click BackerUIMenuManager.Continue_OnClick");
+        Assert.True(HZBannerAd.Showing);
+        server.Answer = (path, form) => "[\"" + NoAds + "\"]";
+        FakeStore.PayNext(NoAds);
+        IAPManager.PurchaseProduct(NoAds);
+        Do("wait 0.05");
+        Assert.False(HZBannerAd.Showing);
+        Assert.Contains("Ads disabled!", Screen());
     }
 
     [Fact]
@@ -142,6 +151,8 @@ public class ShopTests : SceneTest
         IAPManager.PurchaseProduct(NoAds);
         Do("wait 0.05");
         Assert.True(DBManager.isPurchased(NoAds));
+        // Confirmed before the intro has filled the credits label, the message still shows.
+        Assert.Contains("Shop message: Ads disabled!", Lines);
         Assert.Equal("GooglePlay", server.Posts[0].Form["store"]);
         var sent = SIS.SimpleJSON.JSON.Parse(server.Posts[0].Form["receipt"]);
         Assert.Equal("com.selrinia.looper", (string)sent["bundle_id"]);

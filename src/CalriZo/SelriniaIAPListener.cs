@@ -37,6 +37,7 @@ namespace CalriZo
                     ShowMessage(string.Format("{0} credits were added!", iapObject.virtualPrice[0].amount));
                     break;
                 case "com.selrinia.looper.removeads":
+                    AdManager.Instance.RemoveAds();
                     ShowMessage("Ads disabled!");
                     break;
                 case "restore":
