@@ -14,6 +14,7 @@ public class RunTests : SceneTest
     PlayerLooper Runner => GameManager.Instance.player;
     float Z => Runner.transform.position.z;
     ContinueUIManager Offer => UnityEngine.Object.FindObjectOfType<ContinueUIManager>();
+    GameObject[] BlockSet => Game.dropper.BlocksObjs[0].activeSelf ? Game.dropper.Blocks : Game.dropper.Blocks1;
 
     /// <summary>
     /// Prefs saved before the scene loads, as a previous session left them.
@@ -35,7 +36,7 @@ public class RunTests : SceneTest
     /// </summary>
     void Loops(int n)
     {
-        GameObject[] set = Game.dropper.BlocksObjs[0].activeSelf ? Game.dropper.Blocks : Game.dropper.Blocks1;
+        GameObject[] set = BlockSet;
         float tapAt = (set.Min(b => b.transform.position.z) + set.Max(b => b.transform.position.z)) / 2 - 4.85f;
         for (int end = Game.loops + n; Game.loops < end;)
         {
@@ -97,8 +98,7 @@ public class RunTests : SceneTest
     {
         Saved(("Highscore", 5), ("Tutorial", 2));
         StartRun();
-        Dropper d = Game.dropper;
-        GameObject[] set = d.BlocksObjs[0].activeSelf ? d.Blocks : d.Blocks1;
+        GameObject[] set = BlockSet;
         looperGate g = Game.looperGateObj.GetComponent<looperGate>();
         Loops(1);
         Assert.Equal("1", g.loops.text);
