@@ -21,9 +21,11 @@ public class AdManager : SingletonMonoBehaviour<AdManager>
 	private bool _firstTime;
 
 	private Action<bool> _videoCallback;
+	private Coroutine _videoLoop;
 
 	void Start ()
 	{
+		_firstTime = true;
 		HeyzapAds.Start ("YOUR_HEYZAP_PUBLISHER_ID", HeyzapAds.FLAG_NO_OPTIONS);
 		
 		// Only the complete and incomplete results reach VideoReward. Other states are ignored.
@@ -90,8 +92,9 @@ public class AdManager : SingletonMonoBehaviour<AdManager>
 		_videoCallback = callback;
 		RequestVideo ();
 		
-		StopCoroutine (ShowVideoLoop ());
-		StartCoroutine (ShowVideoLoop ());
+		if (_videoLoop != null)
+			StopCoroutine (_videoLoop);
+		_videoLoop = StartCoroutine (ShowVideoLoop ());
 		
 		if (withReset)
 			ResetInterstitials ();
@@ -161,6 +164,7 @@ public class AdManager : SingletonMonoBehaviour<AdManager>
 	{
 		if (Screen.orientation == ScreenOrientation.Portrait || Screen.orientation == ScreenOrientation.PortraitUpsideDown) {
 			if (_firstTime) {
+				_firstTime = false;
 				_portrait = true;
 				DestroyBanner ();
 				ShowBanner ();
@@ -171,6 +175,7 @@ public class AdManager : SingletonMonoBehaviour<AdManager>
 			}
 		} else if (Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeRight) {
 			if (_firstTime) {
+				_firstTime = false;
 				_portrait = false;
 				DestroyBanner ();
 				ShowBannerView ();

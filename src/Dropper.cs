@@ -143,22 +143,24 @@ public class Dropper : MonoBehaviour
     /// </summary>
     IEnumerator lightningStrike(int _block) // Lightning Blocks
     {
-        AudioController.Play("lightning", _curBlock[_block].transform);
+        // The block is kept, so a new round's set does not take the rest of the strike.
+        GameObject block = _curBlock[_block];
+        AudioController.Play("lightning", block.transform);
         
-        _curBlock[_block].transform.GetChild(4).gameObject.SetActive(true);
+        block.transform.GetChild(4).gameObject.SetActive(true);
 
         yield return new WaitForSeconds(0.3f);
 
-        _curBlock[_block].transform.GetChild(3).gameObject.SetActive(false);
+        block.transform.GetChild(3).gameObject.SetActive(false);
 
         LeanTween.color(
-                _curBlock[_block].transform.GetChild(1).gameObject,
+                block.transform.GetChild(1).gameObject,
                 new Color(1f, 1f, 1f, 0), 2f)
             .setEase(LeanTweenType.easeOutCubic).setOnComplete(() =>
             {
-                _curBlock[_block].transform.GetChild(1).gameObject.SetActive(false);
-                LeanTween.cancel(_curBlock[_block].transform.GetChild(1).gameObject);
-                _curBlock[_block].transform.GetChild(4).gameObject.SetActive(false);
+                block.transform.GetChild(1).gameObject.SetActive(false);
+                LeanTween.cancel(block.transform.GetChild(1).gameObject);
+                block.transform.GetChild(4).gameObject.SetActive(false);
             });
     }
 

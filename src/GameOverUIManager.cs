@@ -374,6 +374,10 @@ public class GameOverUIManager : BaseMenuManager
     {
         for (int i = 0; i < children.Count; i++)
         {
+            if (children.TrueForAll(child => child.gameObject.activeSelf))
+            {
+                yield break;
+            }
             int random;
             do
             {

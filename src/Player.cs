@@ -211,7 +211,7 @@ public class Player : MonoBehaviour
         // Custom gravity along the player's own down axis, switched off while boosting.
         if(jumpState != 3)
         {
-            GetComponent<Rigidbody>().AddRelativeForce(-transform.up * gravity);
+            GetComponent<Rigidbody>().AddRelativeForce(Vector3.down * gravity);
         }
     }
 }

@@ -282,8 +282,8 @@ public class PlayerLooper : MonoBehaviour
         SkinnedMeshRenderer ArmSkin2 = ChildrenArms.transform.GetChild(0).GetChild(1).GetComponent<SkinnedMeshRenderer>();
         ArmsMeshRen[0].sharedMesh = ArmSkin1.sharedMesh;
         ArmsMeshRen[1].sharedMesh = ArmSkin2.sharedMesh;
-        ArmsMeshRen[0].material = ArmSkin1.material;
-        ArmsMeshRen[1].material = ArmSkin2.material;
+        ArmsMeshRen[0].material = ArmSkin1.sharedMaterial;
+        ArmsMeshRen[1].material = ArmSkin2.sharedMaterial;
         Destroy(ChildrenArms); //memory management
     }
 
@@ -299,8 +299,8 @@ public class PlayerLooper : MonoBehaviour
         SkinnedMeshRenderer HandsSkin2 = ChildrenHands.transform.GetChild(0).GetChild(1).GetComponent<SkinnedMeshRenderer>();
         HandsMeshRen[0].sharedMesh = HandsSkin1.sharedMesh;
         HandsMeshRen[1].sharedMesh = HandsSkin2.sharedMesh;
-        HandsMeshRen[0].material = HandsSkin1.material;
-        HandsMeshRen[1].material = HandsSkin2.material;
+        HandsMeshRen[0].material = HandsSkin1.sharedMaterial;
+        HandsMeshRen[1].material = HandsSkin2.sharedMaterial;
         Destroy(ChildrenHands); //memory management
     }
 

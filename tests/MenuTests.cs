@@ -116,7 +116,12 @@ public class MenuTests : SceneTest
     public void GameOverExtrasAudioShareRateLeaderboardShopLayoutsAndOptions()
     {
         StartRun();
-        GameOverUIManager g = Over();
+        Do("wait 0.1");
+        Until(() => Find<GameOverUIManager>() != null);
+        // Turned and back while its parts are still being shown, the screen goes on.
+        Do("turn", "wait 0.05", "turn", "wait 1");
+        GameOverUIManager g = Find<GameOverUIManager>();
+        Assert.True(g.Vertical.activeSelf);
         Do("click GameOverUIManager.AudioWindow", "wait 0.6");
         Assert.True(g.audioWindowObj.gameObject.activeSelf);
         Do("click GameOverUIManager.ToggleAudio 0");
@@ -214,6 +219,11 @@ public class MenuTests : SceneTest
         Example.MainScene.Load(Data);
         PlayerPrefs.SetInt("BackerPref", 1);
         PlayerPrefs.Save();
+        // Started in landscape, the banner is built at once, as in portrait.
+        Example.MainScene.Load(Data);
+        UnityEngine.Screen.orientation = ScreenOrientation.LandscapeLeft;
+        Do("wait 0.1");
+        Assert.True(HZBannerAd.Showing);
         ToMenu();
         Assert.True(HZBannerAd.Showing);
         int from = Lines.Count;
@@ -250,6 +260,9 @@ public class MenuTests : SceneTest
         Assert.Equal(funds + 20, DBManager.GetFunds("credits"));
         Do("wait 1");
         Assert.Equal(funds + 40, DBManager.GetFunds("credits"));
+        // Asked for twice while none is ready, one video is shown.
+        Do("click ShopUIManager.ViewAd", "click ShopUIManager.ViewAd", "wait 3");
+        Assert.Equal(funds + 60, DBManager.GetFunds("credits"));
     }
 
     [Fact]

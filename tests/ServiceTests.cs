@@ -19,13 +19,22 @@ public class ServiceTests : SceneTest
         Assert.Equal(100, Social.Progress["gp_firstjump"]);
         Assert.Equal(1, Social.Progress["gp_100jumps"]);
         Do("quit");
+        PlayerPrefs.SetInt("AC_100jumps_Completed", 29);
+        PlayerPrefs.SetInt("AC_1000jumps_Completed", 9);
+        PlayerPrefs.Save();
 
+        // The platform holds the percentage that was reported for 9 of 1000: none of it is lost.
         MainScene();
+        Social.Progress["gp_1000jumps"] = 9 / 1000.0 * 100;
         Do("wait 8", "click MenuUIManager.Leader_OnClick", "click MenuUIManager.Achieve_OnClick");
         Assert.Equal(1, Social.LeaderboardUIShown);
         List<string> screen = Screen();
-        Assert.Contains(screen, l => l.Contains("First Jump 100%\n100jumps 1%\n1000jumps 0%"));
-        Assert.Empty(Social.Progress);
+        Assert.Contains(screen, l => l.Contains("First Jump 100%\n100jumps 29%\n1000jumps 0%"));
+        Assert.Equal(0.9, ScoreManager.Instance.GetAchievement("1000jumps").PercentageComplete(), 9);
+        Assert.Single(Social.Progress);
+        // Progress stops at the target.
+        ScoreManager.Instance.IncrementAchievement("100jumps", 75);
+        Assert.True(ScoreManager.Instance.GetAchievement("100jumps").IsComplete());
     }
 
     [Fact]
@@ -62,11 +71,22 @@ public class ServiceTests : SceneTest
             Assert.All(service.Posts, p => Assert.Equal("u7", p.Form["user_id"]));
         }
         Assert.Equal(1, service.MostAtOnce);
+
+        // A fraction is scaled to the board's decimal places and rounded; a time counts whole units.
+        LeaderboardStore streak = ScoreManager.Instance.GetLeaderboard("Streak");
+        streak.ScoreFormatDecimalPlaces = 2;
+        ScoreManager.Instance.ReportScore("Streak", 0.29f);
+        Assert.Equal(29, streak.Score);
+        streak.ScoreIds.ForEach(s => s.TimeFormat = LeaderboardScoreTimeFormats.Centiseconds);
+        ScoreManager.Instance.ReportScore("Streak", TimeSpan.FromMilliseconds(570));
+        Assert.Equal(57, streak.Score);
     }
 
     [Fact]
-    public void AFailedReportDropsTheHeadAndTheNextReportResumesTheRest()
+    public void AFailedDownloadHoldsNoReportsAndAFailedReportDropsTheHeadAndTheNextResumesTheRest()
     {
+        string gone;
+        using (var closed = new TestServer()) gone = closed.Url;
         using var service = new TestServer();
         bool failed = false;
         service.Answer = (path, form) =>
@@ -76,9 +96,12 @@ public class ServiceTests : SceneTest
             return "{\"error\":{\"code\":3,\"message\":\"busy\"}}";
         };
         StartRun();
-        ScoreManager.Instance.BaseServiceUrl = service.Url;
+        // The progress download finds no service; reports go once it is back.
+        ScoreManager.Instance.BaseServiceUrl = gone;
         ScoreManager.Instance.SetUserId("u7");
-        Do("wait 0.5", "tap", "wait 0.3");
+        Do("wait 0.2");
+        ScoreManager.Instance.BaseServiceUrl = service.Url;
+        Do("wait 0.3", "tap", "wait 0.3");
         Assert.Equal(new[] { "firstjump" }, Jumps(service));
         Assert.Empty(Social.Progress);
 
@@ -153,6 +176,13 @@ public class ServiceTests : SceneTest
         Assert.Contains(first, p => p.Key == null);
         Assert.All(first.Where(p => p.Value + 10 < Player.distanceTravelled), p => Assert.True(p.Key == null));
         Assert.Null(GameObject.Find("StartPiece(Clone)"));
+
+        // Tilted in the air, the player is pulled along its own down axis.
+        Do("tap", "wait 0.3");
+        player.transform.rotation = Quaternion.Euler(30, 0, 0);
+        Vector3 before = body.velocity;
+        Do("wait 0.02");
+        Assert.True(Vector3.Dot((body.velocity - before).normalized, -player.transform.up) > 0.9998f);
     }
 
     [Fact]

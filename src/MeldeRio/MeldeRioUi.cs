@@ -22,7 +22,8 @@ namespace MeldeRio {
 
 		/// <summary>
 		/// An achievement whose title has not arrived from the platform yet shows its Id. The
-		/// percentage is truncated, so an unfinished one never shows 100%.
+		/// percentage is truncated once the division's last digits are rounded off, so 29 of 100
+		/// shows 29% and an unfinished one never shows 100%.
 		/// </summary>
 		public void ShowAchievements() {
 			StringBuilder lines = new StringBuilder();
@@ -31,7 +32,7 @@ namespace MeldeRio {
 				if(lines.Length > 0) {
 					lines.Append('\n');
 				}
-				lines.AppendFormat("{0} {1}%", title, (int)achievement.PercentageComplete());
+				lines.AppendFormat("{0} {1}%", title, (int)System.Math.Round(achievement.PercentageComplete(), 6));
 			}
 
 			List.text = lines.ToString();

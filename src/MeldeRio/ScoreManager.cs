@@ -167,9 +167,9 @@ namespace MeldeRio {
 				return;
 			}
 
-			// Rounded to the decimal places, then scaled. For example, 2.5 with 1 decimal place
-			// becomes 25.
-			leaderboard.Score = (long)(System.Math.Round(score, leaderboard.ScoreFormatDecimalPlaces) * Math.Pow(10, leaderboard.ScoreFormatDecimalPlaces));
+			// Scaled, then rounded to a whole number. For example, 2.5 with 1 decimal place becomes
+			// 25, and 0.29 with 2 becomes 29.
+			leaderboard.Score = (long)System.Math.Round(score * Math.Pow(10, leaderboard.ScoreFormatDecimalPlaces));
 			QueueLeaderboardUpdate(leaderboard);
 		}
 
@@ -193,7 +193,7 @@ namespace MeldeRio {
 					finalScore = (long)score.TotalSeconds;
 					break;
 				case LeaderboardScoreTimeFormats.Centiseconds:
-					finalScore = (long)(score.TotalSeconds * 100.0);
+					finalScore = (long)(score.TotalMilliseconds / 10);
 					break;
 				case LeaderboardScoreTimeFormats.Milliseconds:
 					finalScore = (long)score.TotalMilliseconds;
@@ -290,8 +290,7 @@ namespace MeldeRio {
 
 		/// <summary>
 		/// Server progress only goes through UpdateAchievement. _achievementsDownloaded is set even
-		/// when the reply has no response, but not after a network error, where the coroutine ends
-		/// first.
+		/// when the reply has no response or the request fails, so waiting reports go on.
 		/// </summary>
 		IEnumerator DownloadAchievementList() {
 			string url = string.Format("{0}/scores/getAchievements", BaseServiceUrl);
@@ -301,6 +300,7 @@ namespace MeldeRio {
 			WWW www = new WWW(url, postForm);
 			yield return www;
 			if(!string.IsNullOrEmpty(www.error)) {
+				_achievementsDownloaded = true;
 				yield break;
 			}
 

@@ -82,9 +82,9 @@ namespace MeldeRio {
 		/// gives 3. If it is lower, local progress is re-reported. If it is equal, nothing happens.
 		/// </summary>
 		public void UpdateAchievement(double completion) {
-			if(completion > _completed/(float)CompletedAtValue*100) {
+			if(completion > _completed/(double)CompletedAtValue*100) {
 				_completed = (int)(completion * CompletedAtValue /100);
-			} else if(completion < _completed/(float)CompletedAtValue*100) {
+			} else if(completion < _completed/(double)CompletedAtValue*100) {
 				UpdateRemote();
 			}
 		}
@@ -102,7 +102,7 @@ namespace MeldeRio {
 				return;
 			}
 			
-			_completed = amount;
+			_completed = System.Math.Min(amount, CompletedAtValue);
 			SaveData();
 			UpdateRemote();
 		}
@@ -122,7 +122,7 @@ namespace MeldeRio {
 				return;
 			}
 
-			_completed += amount;
+			_completed = System.Math.Min(_completed + amount, CompletedAtValue);
 			SaveData();
 			UpdateRemote();
 		}

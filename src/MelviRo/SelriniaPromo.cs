@@ -171,7 +171,8 @@ namespace MelviRo
                 else
                 {
                     // hold_time is a seconds budget for preparing, spent in 0.5 s polls: 3 allows
-                    // at most six polls. Zero or less closes at once without waiting.
+                    // at most six polls. Zero or less does not wait. A video not prepared by then
+                    // closes the promo.
                     _waitTime = (float)promotionVideoResponse.response.hold_time;
                     _videoPlayer.url = promotionVideoResponse.response.video_url;
                     _gameDownloadUrl = promotionVideoResponse.response.download_url;
@@ -181,7 +182,7 @@ namespace MelviRo
                         _waitTime -= 0.5f;
                         yield return new WaitForSeconds(0.5f);
                     }
-                    if (_waitTime <= 0)
+                    if (_videoPlayer.isPrepared == false)
                     {
                         VideoReady = true;
                         ClosePromo();
