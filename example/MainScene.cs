@@ -85,7 +85,7 @@ namespace Example
 
             GameObject gate = Obj("LooperGate", null, new Vector3(0, 1.5f, 15));
             Box(gate, new Vector3(6, 3, 1), true);
-            Fill(gate.AddComponent<looperGate>()).sydalor.gameObject.AddComponent<Image>();
+            Fill(gate.AddComponent<looperGate>()).introImage.gameObject.AddComponent<Image>();
             gm.looperGateObj = gate;
 
             var dropper = new GameObject("Dropper").AddComponent<Dropper>();

@@ -9,7 +9,7 @@ public class looperGate : MonoBehaviour
 {
 	public Text loops;
 	public Text loopText;
-	public RectTransform sydalor;
+	public RectTransform introImage;
 
 	private int _loops;
 	private int _bestLoops;
@@ -24,17 +24,17 @@ public class looperGate : MonoBehaviour
 	{
 		loops.gameObject.SetActive (false);
 		loopText.gameObject.SetActive (false);
-		sydalor.gameObject.SetActive (true);
+		introImage.gameObject.SetActive (true);
 
 		bool played = false;
 
 		// setOnCompleteOnStart fires the callback at tween start too, so the played flag keeps the
 		// sound to a single play.
-		LeanTween.alpha (sydalor, 1.0f, 0.6f).setDelay (1.5f).setOnCompleteOnStart(true)
+		LeanTween.alpha (introImage, 1.0f, 0.6f).setDelay (1.5f).setOnCompleteOnStart(true)
 			.setOnComplete(() => { if (!played) {played = true; AudioController.Play ("lazer"); } });
 		// Fade-out starts at 4 s, after the fade-in ends at 2.1 s; restart runs one second after
 		// it completes.
-		LeanTween.alpha (sydalor, 0.0f, 1).setDelay (4.0f).setOnComplete (() => StartCoroutine (IntroComplete ()));
+		LeanTween.alpha (introImage, 0.0f, 1).setDelay (4.0f).setOnComplete (() => StartCoroutine (IntroComplete ()));
 	}
 
 	IEnumerator IntroComplete()
@@ -47,7 +47,7 @@ public class looperGate : MonoBehaviour
 	{
 		loops.gameObject.SetActive (true);
 		loopText.gameObject.SetActive (true);
-		sydalor.gameObject.SetActive (false);
+		introImage.gameObject.SetActive (false);
 
 		// The local count starts from the manager's value and is then bumped per trigger here, so
 		// both must agree at restart.
