@@ -628,7 +628,7 @@ public class GameManager : MonoBehaviour
         
         // The stored high score is read before it can be overwritten, so the "score" sent below is
         // the best from before this run.
-        int tempint = PlayerPrefs.GetInt("Highscore");
+        int storedHighscore = PlayerPrefs.GetInt("Highscore");
         
         if (continues == 1 && loops > _bestCleanScore)
         {
@@ -636,7 +636,7 @@ public class GameManager : MonoBehaviour
             PlayerPrefs.SetInt("BestCleanScorePref", _bestCleanScore);
         }
         
-        if (loops > tempint)
+        if (loops > storedHighscore)
         {
             PlayerPrefs.SetInt("Highscore", loops);
             PlayerPrefs.Save();
@@ -645,14 +645,14 @@ public class GameManager : MonoBehaviour
         }
         else
         {
-            ScoreManager.Instance.ReportScore("Loops", tempint);
+            ScoreManager.Instance.ReportScore("Loops", storedHighscore);
         }
 
         var parameters = new Dictionary<string, double> {
             {"loops", loops},
             {"jumps", jumps},
             {"velocity", 10f * (loops * 0.14f + 1f)},
-            {"score", GameMode == GameMode.TotalScore ? tempint : loops},
+            {"score", GameMode == GameMode.TotalScore ? storedHighscore : loops},
         };
         if (continues == 1 && GameMode == GameMode.CleanScore) parameters.Add("clean_score", loops);
         else parameters.Add("clean_score", _bestCleanScore);

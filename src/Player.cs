@@ -103,7 +103,7 @@ public class Player : MonoBehaviour
                     break;
             }
           
-            StartCoroutine(WaitAndPrint(0.05F));
+            StartCoroutine(ClearDragAfter(0.05F));
         }
         if (Input.GetKey(KeyCode.Space) || Input.GetButton("Fire1"))
         {
@@ -140,11 +140,11 @@ public class Player : MonoBehaviour
             }
         }
     }
-    void updateValueExampleCallback(float val)
+    void updateFieldOfView(float val)
     {
         Camera.main.fieldOfView = val;
     }
-    private IEnumerator WaitAndPrint(float waitTime)
+    private IEnumerator ClearDragAfter(float waitTime)
     {
         yield return new WaitForSeconds(waitTime);
         this.GetComponent<Rigidbody>().drag = 0;
@@ -158,14 +158,14 @@ public class Player : MonoBehaviour
         if(forward)
         {
 
-            LeanTween.value(gameObject, updateValueExampleCallback, 60f, 90f, 0.3f)
+            LeanTween.value(gameObject, updateFieldOfView, 60f, 90f, 0.3f)
             .setEase(LeanTweenType.easeOutQuad);
             LeanTween.moveLocalZ(Camera.main.transform.gameObject, -.7f, 0.3f)
            .setEase(LeanTweenType.easeOutQuad);
         }
         else
         {
-            LeanTween.value(gameObject, updateValueExampleCallback, 90f, 60f, 0.3f)
+            LeanTween.value(gameObject, updateFieldOfView, 90f, 60f, 0.3f)
            .setEase(LeanTweenType.easeOutQuad);
             LeanTween.moveLocalZ(Camera.main.transform.gameObject, -.93f, 0.3f)
             .setEase(LeanTweenType.easeOutQuad);
