@@ -33,7 +33,7 @@ public class LTBezier
 		float totalLength = 0f;
 		for (int i = 1; i <= len; i++)
 		{
-			Vector3 currentPoint = bezierPoint((float)i * precision);
+			Vector3 currentPoint = bezierPoint(i * precision);
 			totalLength += (previousPoint - currentPoint).magnitude;
 			arcLengths[i] = totalLength;
 			previousPoint = currentPoint;
@@ -53,7 +53,7 @@ public class LTBezier
 		int index = 0;
 		while (low < high)
 		{
-			index = low + (int)((float)(high - low) / 2f);
+			index = low + (int)((high - low) / 2f);
 			if (arcLengths[index] < targetLength)
 			{
 				low = index + 1;
@@ -71,7 +71,7 @@ public class LTBezier
 		{
 			index = 0;
 		}
-		return ((float)index + (targetLength - arcLengths[index]) / (arcLengths[index + 1] - arcLengths[index])) / len;
+		return (index + (targetLength - arcLengths[index]) / (arcLengths[index + 1] - arcLengths[index])) / len;
 	}
 
 	private Vector3 bezierPoint(float t)

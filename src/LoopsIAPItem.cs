@@ -28,18 +28,18 @@ public class LoopsIAPItem : IAPItem {
             // Reset to the cached base first so repeated refreshes never double an already doubled
             // amount, e.g. 50 stays 50 then shows 100.
             obj.virtualPrice[0].amount = _price;
-            description.text = string.Format(I2.Loc.ScriptLocalization.Get("FormattedCredits"), Mathf.CeilToInt((float)obj.virtualPrice[0].amount));
+            description.text = string.Format(I2.Loc.ScriptLocalization.Get("FormattedCredits"), Mathf.CeilToInt(obj.virtualPrice[0].amount));
             description.transform.GetChild(0).gameObject.SetActive(true);
             BackerExtra.color = Color.white;
             // Leaves the stored amount doubled for supporters, so later reads of virtualPrice get
             // twice the base.
             obj.virtualPrice[0].amount = _price * 2;
-            BackerExtra.text = string.Format(I2.Loc.ScriptLocalization.Get("FormattedCredits"), Mathf.CeilToInt((float)obj.virtualPrice[0].amount));
+            BackerExtra.text = string.Format(I2.Loc.ScriptLocalization.Get("FormattedCredits"), Mathf.CeilToInt(obj.virtualPrice[0].amount));
         }
         else
         {
             obj.virtualPrice[0].amount = _price;
-            description.text = string.Format(I2.Loc.ScriptLocalization.Get("FormattedCredits"), Mathf.CeilToInt((float)obj.virtualPrice[0].amount));
+            description.text = string.Format(I2.Loc.ScriptLocalization.Get("FormattedCredits"), Mathf.CeilToInt(obj.virtualPrice[0].amount));
             description.transform.GetChild(0).gameObject.SetActive(false);
             BackerExtra.color = Color.white;
             BackerExtra.text = string.Format(I2.Loc.ScriptLocalization.Get("BackersGetFormatted"), obj.virtualPrice[0].amount);

@@ -42,7 +42,7 @@ namespace MeldeRio {
 			if(DoesInstanceExist() == null) {
 				GameObject prefabStart = Resources.Load<GameObject>("ScoreManager");
 				if(prefabStart != null) {
-					GameObject scoreManager = (GameObject) Instantiate(prefabStart);
+					GameObject scoreManager = Instantiate(prefabStart);
 					scoreManager.name = "ScoreManager";
 					SetSingletonAutoCreate(scoreManager);
 					DontDestroyOnLoad(scoreManager);
@@ -169,7 +169,7 @@ namespace MeldeRio {
 
 			// Scaled, then rounded to a whole number. For example, 2.5 with 1 decimal place becomes
 			// 25, and 0.29 with 2 becomes 29.
-			leaderboard.Score = (long)System.Math.Round(score * Math.Pow(10, leaderboard.ScoreFormatDecimalPlaces));
+			leaderboard.Score = (long)Math.Round(score * Math.Pow(10, leaderboard.ScoreFormatDecimalPlaces));
 			QueueLeaderboardUpdate(leaderboard);
 		}
 

@@ -173,7 +173,7 @@ namespace MelviRo
                     // hold_time is a seconds budget for preparing, spent in 0.5 s polls: 3 allows
                     // at most six polls. Zero or less does not wait. A video not prepared by then
                     // closes the promo.
-                    _waitTime = (float)promotionVideoResponse.response.hold_time;
+                    _waitTime = promotionVideoResponse.response.hold_time;
                     _videoPlayer.url = promotionVideoResponse.response.video_url;
                     _gameDownloadUrl = promotionVideoResponse.response.download_url;
                     _videoPlayer.Prepare();
