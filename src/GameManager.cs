@@ -456,8 +456,7 @@ public class GameManager : MonoBehaviour
         _tempTime = Time.timeScale;
 
         // Backer mode earns 2 credits per loop, matching the "+2" shown in RefreshCreditAnim.
-        int c = BackerActivated ? 2 : 1;
-        DBManager.IncreaseFunds("credits", c);
+        DBManager.IncreaseFunds("credits", BackerActivated ? 2 : 1);
 
         creditText.text = DBManager.GetFunds("credits").ToString();
         RefreshCreditAnim();

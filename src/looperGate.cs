@@ -69,9 +69,7 @@ public class looperGate : MonoBehaviour
 		loopText.color = GameManager.Instance.glowCol;
 		loops.text = _loops.ToString ();
 
-		string text = string.Empty;
-
-		text = I2.Loc.ScriptLocalization.Get (_loops == 1 ? "Loop" : "Loops").ToUpper ();
+		string text = I2.Loc.ScriptLocalization.Get (_loops == 1 ? "Loop" : "Loops").ToUpper ();
 		
 		// Equality only: the best label shows on the loop that ties the stored best, not on later
 		// loops.

@@ -268,11 +268,7 @@ namespace MeldeRio {
 		void UpdateScore(LeaderboardStore leaderboard, Action<bool, string> callback) {
 			if(Social.localUser.authenticated) {
 				LeaderboardScoreId scoreId = leaderboard.ScoreIds.Find(s => s.Platform == _mainPlatform);
-				string id = string.Empty;
-
-				id = scoreId.Id;
-				
-				Social.ReportScore(leaderboard.Score, id, (success)=>{
+				Social.ReportScore(leaderboard.Score, scoreId.Id, (success)=>{
 					if(success) {
 						callback(true, string.Empty);
 					} else {
@@ -404,10 +400,7 @@ namespace MeldeRio {
 		private void ReportAchievement(AchievementStore achievement, Action<bool, string> callback) {
 			if(Social.localUser.authenticated) {
 				BaseScoreId scoreId = achievement.ScoreIds.Find(s => s.Platform == _mainPlatform);
-				string id = string.Empty;
-				id = scoreId.Id;
-
-				Social.ReportProgress(id, achievement.PercentageComplete(), (success)=>{
+				Social.ReportProgress(scoreId.Id, achievement.PercentageComplete(), (success)=>{
 					callback(success, string.Empty);
 				});
 			} else {

@@ -145,8 +145,7 @@ namespace MelviRo
             WWWForm form = new WWWForm();
             form.AddField("client_identifier", Application.identifier);
             form.AddField("client_version", CurrentBundleVersion.Version);
-            string platform = "2";
-            form.AddField("__id_platform", platform);
+            form.AddField("__id_platform", "2");
             var www = new WWW(SelriniaPromo.ServerUrl, form);
             yield return www;
             if (www.error != null)
