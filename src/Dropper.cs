@@ -106,7 +106,7 @@ public class Dropper : MonoBehaviour
             // The single blur object is reparented to the falling block; resetBlur detaches it
             // again after the shake.
             blockBlur.transform.parent = _curBlock[block].transform;
-            blockBlur.transform.localPosition = new Vector3(0, 0, 0);
+            blockBlur.transform.localPosition = Vector3.zero;
             blockBlur.SetActive(true);
 
             // Falls 11 units in 0.2 s, then shakes the camera on landing.
@@ -129,7 +129,7 @@ public class Dropper : MonoBehaviour
             tutorial.SetActive(true);
             GameManager.Instance.tutorialInt++;
             tutorial.transform.parent = _curBlock[block].transform;
-            tutorial.transform.localPosition = new Vector3(0, 0, 0);
+            tutorial.transform.localPosition = Vector3.zero;
         }
         else
         {

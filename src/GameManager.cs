@@ -299,14 +299,14 @@ public class GameManager : MonoBehaviour
 
     public void useCredit()
     {
-        creditImage.GetComponent<Image>().color = new Color(1,1,1,1);
+        creditImage.GetComponent<Image>().color = Color.white;
         LeanTween.color(creditImage, new Color(0, 0, 0), 1f).setEase(LeanTweenType.easeShake);
     }
 
     private void RefreshCreditAnim()
     {
-        creditUp.localScale = new Vector3(1f,1f,1f);
-        creditUp.GetComponent<Image>().color = new Color(1,1,1,1);
+        creditUp.localScale = Vector3.one;
+        creditUp.GetComponent<Image>().color = Color.white;
         LeanTween.scale(creditUp, new Vector3(3,3,3), 1f).setEase(LeanTweenType.easeOutQuad);
         LeanTween.alpha(creditUp, 0, 0.5f).setEase(LeanTweenType.easeOutQuad).setDelay(0.5f);
         AudioController.Play("1up");
@@ -583,7 +583,7 @@ public class GameManager : MonoBehaviour
     {
         // The ring is made opaque again on every tick, because the previous fade left it
         // transparent.
-        continueRing.color = new Color(1f,1f,1f,1f);
+        continueRing.color = Color.white;
     
         if (_conCount < 1)
         {

@@ -127,8 +127,8 @@ public class GameOverUIManager : BaseMenuManager
 
         else
         {
-            ButtonHolder[0].offsetMin = new Vector2(0, 0);
-            ButtonHolder[1].offsetMin = new Vector2(0, 0);
+            ButtonHolder[0].offsetMin = Vector2.zero;
+            ButtonHolder[1].offsetMin = Vector2.zero;
         }
 
         UpdateUI();

@@ -24,7 +24,7 @@ public class MenuUIManager : BaseMenuManager
         EventSystem.current.SetSelectedGameObject(StartObj);
         uiManager.Instance.SetBest();
         // Pushes the holder up 100 units to make room for the supporter panel when it is shown.
-        Holder.offsetMin = GameManager.Instance.BackerActivated ? new Vector2(0, 100) : new Vector2(0, 0);
+        Holder.offsetMin = GameManager.Instance.BackerActivated ? new Vector2(0, 100) : Vector2.zero;
         Backer.gameObject.SetActive(GameManager.Instance.BackerActivated);
         intro();
 

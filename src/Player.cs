@@ -12,7 +12,7 @@ public class Player : MonoBehaviour
     public float boost = 5f;
     public float boostTime = 1f;
     public float gravity = 7f;
-    public Vector3 moveSpeed = new Vector3(0,0,0);
+    public Vector3 moveSpeed = Vector3.zero;
     /// <summary>
     /// States: 0 grounded, 1 jump held, 2 airborne ready, 3 boosting, 4 boost timed out, 6 after
     /// release from boost.

@@ -83,7 +83,7 @@ public class PlayerLooper : MonoBehaviour
         GetComponent<Rigidbody>().isKinematic = true;
         // Z of 39 puts the camera well ahead of the player before it flies back to -0.335.
         CameraObj.transform.localPosition = new Vector3(0.21f, -0.55f, 39);
-        CameraObj.transform.localEulerAngles = new Vector3(0, 0, 0);
+        CameraObj.transform.localEulerAngles = Vector3.zero;
 
         LeanTween.moveLocal(CameraObj, new Vector3(0.21f, 0.12f, -0.335f), 3)
             .setEase(LeanTweenType.easeInOutQuad)

@@ -94,7 +94,7 @@ public class ShopUIManager : MonoBehaviour
         else
         {
             BackerPrompt.gameObject.SetActive(true);
-            ShopHolder.offsetMin = new Vector2(0, 0);
+            ShopHolder.offsetMin = Vector2.zero;
         }
         
         // Reset so CloseShopIns, called at the end of the shop clip, ignores the end of the
