@@ -277,10 +277,9 @@ public class GameManager : MonoBehaviour
 
     public void RefreshCredit()
     {
-        float beginningValue;
         // This relies on creditText already holding a plain number, as set in Intro, Initiate and
         // StartGame. Non-numeric text would make the parse throw.
-        beginningValue = float.Parse(creditText.text);
+        float beginningValue = float.Parse(creditText.text);
             
         int finalValue = DBManager.GetFunds("credits");
             

@@ -220,8 +220,8 @@ public class PlayerLooper : MonoBehaviour
         
         AudioController.Play("crash");
         AudioController.StopMusic();
-        var a = hitParticle.main;
-        a.startColor = hitPatCol;
+        var mainModule = hitParticle.main;
+        mainModule.startColor = hitPatCol;
         hitPart.SetActive(true);
         // Arms snap to the idle pose first so the 3 s drop always starts from the same spot.
         Arms.transform.localPosition = new Vector3(0, -0.446f, 0.341f);
